@@ -163,7 +163,7 @@ public class GameManager : MonoBehaviour
             case SystemLanguage.Japanese:
                 txt_failed.text = "それ以上動くな！";
                 break;
-            case SystemLanguage.Chinese:
+            case SystemLanguage.ChineseSimplified:
                 txt_failed.text = "没有更多的动作！";
                 break;
             case SystemLanguage.ChineseTraditional:
@@ -217,9 +217,9 @@ public class GameManager : MonoBehaviour
             }
             else
             {
-                SoundManager.it.PlaySFX("sounds/sfx_magictouch_loop", true);
+                SoundManager.it.PlaySFX("sfx_magictouch_loop", true);
                 SoundManager.it.PlaySFX("sfx_magictouch", false);
-                main_manager.IncreaseMagicTouch();
+                main_manager.DecreaseMagicTouch();
                 magic_touch_grow.enabled = true;
                 magic_touch_grow.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
                 // Endless yoyo pulse. Every path that ends magic touch has to DOKill it, or the
@@ -236,7 +236,7 @@ public class GameManager : MonoBehaviour
                     case SystemLanguage.Japanese:
                         phrase = "マジックタッチアクティブ\nフリップしたいブロックをタップします。";
                         break;
-                    case SystemLanguage.Chinese:
+                    case SystemLanguage.ChineseSimplified:
                         phrase = "魔术触摸活跃\n触摸你想要翻转的块。";
                         break;
                     case SystemLanguage.ChineseTraditional:
@@ -412,7 +412,7 @@ public class GameManager : MonoBehaviour
                     case SystemLanguage.Japanese:
                         phrase = "このタイルに触れる";
                         break;
-                    case SystemLanguage.Chinese:
+                    case SystemLanguage.ChineseSimplified:
                         phrase = "触摸这个瓷砖";
                         break;
                     case SystemLanguage.ChineseTraditional:
@@ -873,7 +873,7 @@ public class GameManager : MonoBehaviour
                     txt_endings[i].text = ending_japanese[i];
                 }
                 break;
-            case SystemLanguage.Chinese:
+            case SystemLanguage.ChineseSimplified:
                 string[] ending_chinese =
                 {
                     "小女孩高兴地去了一趟。",

@@ -90,7 +90,7 @@ public class MapEditor : MonoBehaviour
         });
 
         btn_normal.onClick.AddListener(() => {
-            OnSelect(IsDay() ? BlockType.DAY : BlockType.NIGHT);
+            OnSelect(IsDay() ? BlockType.D_NORMAL : BlockType.N_NORMAL);
         });
 
         btn_left.onClick.AddListener(() => {
@@ -358,7 +358,7 @@ public class MapEditor : MonoBehaviour
             btn_night.GetComponent<Image>().color = Color.red;
         }
 
-        OnSelect(IsDay() ? BlockType.DAY : BlockType.NIGHT);
+        OnSelect(IsDay() ? BlockType.D_NORMAL : BlockType.N_NORMAL);
     }
 
     private bool IsDay()
@@ -381,8 +381,8 @@ public class MapEditor : MonoBehaviour
     }
 
     /// <summary>
-    /// The red highlight marks the chosen kind. The default branch covers DAY, NIGHT and any kind
-    /// not listed, all shown on the plain block button.
+    /// The red highlight marks the chosen kind. The default branch covers D_NORMAL, N_NORMAL and any
+    /// kind not listed, all shown on the plain block button.
     /// </summary>
     private void OnSelect(BlockType type)
     {
@@ -663,6 +663,9 @@ public class MapEditor : MonoBehaviour
         else
         {
             btn_play.GetComponent<Image>().color = Color.red;
+
+            // The play-test checks its clear against the stage shown here.
+            manager.stage_data = DataManager.it.GetStageData(int.Parse(stage_inputField.text)) ?? new StageData();
         }
     }
 }
