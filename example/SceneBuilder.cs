@@ -25,6 +25,8 @@ public static class SceneBuilder
         ["GameManager.txt_magic_touch"] = "btn_magic_touch", ["GameManager.magic_touch_grow"] = "btn_magic_touch",
         ["StageItem.txt_stage_num"] = "button", ["StageItem.img_clear"] = "button", ["StageItem.dimmed"] = "button",
         ["StageItem.preview_transform"] = "button", ["StageItem.preview_array"] = "preview_transform",
+        // The purchase cover also shows over the title, where no-ads is bought.
+        ["ShopManager.dimmed"] = "..",
     };
 
     // Array fields made of the objects of other fields.
@@ -135,7 +137,8 @@ public static class SceneBuilder
             {
                 string key = type + "." + f.Name;
                 Transform parent = prefabs.Contains(f.Name) ? prefab_root.transform
-                    : parents.TryGetValue(key, out var p) ? ObjectOf(Field(owner, p).GetValue(owner)).transform : owner.transform;
+                    : !parents.TryGetValue(key, out var p) ? owner.transform
+                    : p == ".." ? owner.transform.parent : ObjectOf(Field(owner, p).GetValue(owner)).transform;
                 if (references.TryGetValue(key, out var refs))
                 {
                     var element = f.FieldType.GetElementType();
