@@ -108,12 +108,17 @@ public static class Program
             }
             else if (button != null || input != null)
             {
-                if (!(button != null ? button.CanPress : input.CanPress) || !Shown(go.GetComponent<Image>())) continue;
+                if (!Shown(go.GetComponent<Image>())) continue;
+                // A disabled button is seen but does not react.
+                string kind = button == null ? "input" : button.CanPress ? "button" : !button.enabled ? "locked" : null;
+                if (kind == null || input != null && !input.CanPress) continue;
                 var label = Active(go).Skip(1).Where(o => o.GetComponentInParent() == null)
                     .Select(o => o.GetComponent<Text>() is Text t && Shown(t) && t.text != string.Empty ? t.text.Replace("\n", " / ")
                         : Shown(o.GetComponent<Image>()) ? o.name : null)
                     .Where(s => s != null);
-                lines.Add(string.Format("{0} {1}{2}{3}", button != null ? "button" : "input", go.name,
+                var previews = go.GetComponentsInChildren<PreviewItem>();
+                if (previews.Length > 0) label = label.Append("preview " + Preview(previews));
+                lines.Add(string.Format("{0} {1}{2}{3}", kind, go.name,
                     input != null ? ": " + input.text : "", label.Any() ? " [" + string.Join(", ", label) + "]" : ""));
                 foreach (var o in Active(go)) skip.Add(o);
             }
@@ -126,6 +131,11 @@ public static class Program
         }
         return string.Join("\n", lines);
     }
+
+    /// <summary>A board preview, row by row: D day, N night, . no tile.</summary>
+    static string Preview(PreviewItem[] cells) => string.Join("/", cells.Select(p => p.transform.GetChild(0).GetComponent<Image>())
+        .Select(i => !i.enabled || i.sprite == null ? '.' : i.sprite.name == "day_sprite" ? 'D' : 'N')
+        .Chunk(5).Select(row => new string(row)));
 
     static PreviewItem GetComponentInParent(this GameObject go) => go.GetComponent<PreviewItem>() ?? go.transform.parent?.GetComponent<PreviewItem>();
 }

@@ -664,8 +664,9 @@ public class MapEditor : MonoBehaviour
         {
             btn_play.GetComponent<Image>().color = Color.red;
 
-            // The play-test checks its clear against the stage shown here.
+            // The play-test checks its clear against the stage shown here, from an uncleared board.
             manager.stage_data = DataManager.it.GetStageData(int.Parse(stage_inputField.text)) ?? new StageData();
+            manager.clear = false;
         }
     }
 }
