@@ -188,17 +188,8 @@ namespace UnityEngine
             return co;
         }
 
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-
-        public void StopAllCoroutines()
-        {
-            foreach (var co in EngineHost.coroutines)
-                if (co.owner == this) co.done = true;
-        }
-
         public void Invoke(string methodName, float time) => EngineHost.invokes.Add(new EngineHost.PendingInvoke { owner = this, method = methodName, at = Time.time + time });
 
-        public void CancelInvoke() => EngineHost.invokes.RemoveAll(i => i.owner == this);
     }
 
     public class Transform : Component, IEnumerable
@@ -233,7 +224,6 @@ namespace UnityEngine
             if (!was && gameObject.activeInHierarchy) EngineHost.AwakeTree(gameObject);
         }
 
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.GetEnumerator();
 

@@ -194,11 +194,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
         public static void SetInt(string key, int value) => Set(key, JsonSerializer.SerializeToElement(value));
-        public static string GetString(string key, string defaultValue = "") =>
-            Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
-        public static void SetString(string key, string value) => Set(key, JsonSerializer.SerializeToElement(value));
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void Save() { }
     }
 
     public class Sprite : Object { }
