@@ -94,7 +94,7 @@ public static class Program
         var skip = new HashSet<GameObject>();
         foreach (var go in All)
         {
-            if (skip.Contains(go) || go.GetComponentInChildren<PreviewItem>() != null && go.GetComponent<PreviewItem>() != null) continue;
+            if (skip.Contains(go) || go.GetComponent<PreviewItem>() != null) continue;
             var screen = camera.WorldToScreenPoint(go.transform.position);
             if (screen.x < 0 || screen.x > Screen.width || screen.y < 0 || screen.y > Screen.height) continue;
             var block = go.GetComponent<Block>();
