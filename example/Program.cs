@@ -118,12 +118,13 @@ public static class Program
                     .Where(s => s != null);
                 var previews = go.GetComponentsInChildren<PreviewItem>();
                 if (previews.Length > 0) label = label.Append("preview " + Preview(previews));
+                if (go.GetComponent<Image>().sprite is Sprite own) label = label.Prepend(own.name);
                 lines.Add(string.Format("{0} {1}{2}{3}", kind, go.name,
                     input != null ? ": " + input.text : "", label.Any() ? " [" + string.Join(", ", label) + "]" : ""));
                 foreach (var o in Active(go)) skip.Add(o);
             }
             else if (go.GetComponent<SkeletonGraphic>() is SkeletonGraphic sk && Shown(sk))
-                lines.Add(string.Format("anim {0}: {1}", go.name, sk.AnimationState.GetCurrent(0)?.Animation.Name ?? "-"));
+                lines.Add(string.Format("anim {0}: {1} at {2:F0} {3:F0}", go.name, sk.AnimationState.GetCurrent(0)?.Animation.Name ?? "-", screen.x, screen.y));
             else if (go.GetComponent<Text>() is Text text && Shown(text) && text.text != string.Empty)
                 lines.Add(string.Format("text {0}: {1}", go.name, text.text.Replace("\n", " / ")));
             else if (Shown(go.GetComponent<Image>()))

@@ -33,7 +33,7 @@ public static class SceneBuilder
     static readonly Dictionary<string, string[]> references = new Dictionary<string, string[]>
     {
         ["TitleManager.fade_imgs"] = new[] { "img_title", "btn_start", "btn_credit", "btn_sound", "btn_shop", "btn_achievement", "btn_leaderboard", "btn_no_ads" },
-        ["GameManager.fade_clear_objs"] = new[] { "txt_move_count", "btn_magic_touch", "btn_replay" },
+        ["GameManager.fade_clear_objs"] = new[] { "txt_move_count", "btn_magic_touch", "btn_replay.button" },
         ["ButtonItem.images"] = new[] { "button" },
     };
 
@@ -96,6 +96,8 @@ public static class SceneBuilder
         ((RectTransform)Field(main.game_manager, "rt_block").GetValue(main.game_manager)).localPosition = new Vector2(-360f, -640f);
         Field(main.title_manager, "img_help").GetValue(main.title_manager).As<Component>().gameObject.SetActive(false);
         Field(main.title_manager, "img_title").GetValue(main.title_manager).As<Component>().gameObject.AddComponent<Rotate>();
+        // Only magic touch switches GameManager's dimmed cover on.
+        Field(main.game_manager, "dimmed").GetValue(main.game_manager).As<Image>().enabled = false;
 
         var reporter = new GameObject("reporter");
         reporter.transform.SetParent(scene.transform, false);
@@ -132,7 +134,7 @@ public static class SceneBuilder
         while (fields.Count > 0)
         {
             var ready = fields.Where(f => !(parents.TryGetValue(type + "." + f.Name, out var p) && fields.Any(g => g.Name == p))
-                && !(references.TryGetValue(type + "." + f.Name, out var r) && fields.Any(g => r.Contains(g.Name)))).ToList();
+                && !(references.TryGetValue(type + "." + f.Name, out var r) && fields.Any(g => r.Any(n => n.Split('.')[0] == g.Name)))).ToList();
             foreach (var f in ready)
             {
                 string key = type + "." + f.Name;
@@ -145,7 +147,7 @@ public static class SceneBuilder
                     var array = Array.CreateInstance(element, refs.Length);
                     for (int i = 0; i < refs.Length; i++)
                     {
-                        var go = ObjectOf(Field(owner, refs[i]).GetValue(owner));
+                        var go = ObjectOf(refs[i].Split('.').Aggregate((object)owner, (o, n) => Field(o, n).GetValue(o)));
                         array.SetValue(element == typeof(GameObject) ? go : (object)go.GetComponent(element), i);
                     }
                     f.SetValue(owner, array);
@@ -154,7 +156,7 @@ public static class SceneBuilder
                 {
                     var element = f.FieldType.GetElementType();
                     var array = Array.CreateInstance(element, sizes[f.Name]);
-                    for (int i = 0; i < array.Length; i++) array.SetValue(Make(f.Name, element, parent), i);
+                    for (int i = 0; i < array.Length; i++) array.SetValue(Make(element == typeof(Sprite) ? f.Name + "_" + i : f.Name, element, parent), i);
                     f.SetValue(owner, array);
                 }
                 else f.SetValue(owner, Make(f.Name, f.FieldType, parent));

@@ -437,6 +437,19 @@ public class GameManager : MonoBehaviour
     {
         txt_move_count.text = string.Format("{0}", max_move - current_move);
     }
+    /// <summary>
+    /// The map editor's play-test counts its moves from zero against the target it shows, with no
+    /// fail left over from the last one.
+    /// </summary>
+    public void SetMoveTarget(int move_count)
+    {
+        failed_obj.SetActive(false);
+        end_effect.gameObject.SetActive(false);
+        txt_move_count.color = Color.white;
+        current_move = 0;
+        max_move = move_count;
+        SetMove();
+    }
     public void ResetBlocks()
     {
         for (int i = 0; i < block_list.Count; i++)

@@ -668,5 +668,6 @@ public class MapEditor : MonoBehaviour
             manager.stage_data = DataManager.it.GetStageData(int.Parse(stage_inputField.text)) ?? new StageData();
             manager.clear = false;
         }
+        manager.SetMoveTarget(int.Parse(move_inputField.text));
     }
 }

@@ -130,8 +130,9 @@ public class StageManager : MonoBehaviour
         // 9 = 2, the third page, clamped to the last page.
         current_page_num = Mathf.Clamp(main_manager.clear_stage_num / (int)STAGE_ITEM_COUNT, 0, page_count - 1);
 
-        // These only hide the arrows at the edges and never show them. Both must start active
-        // here; Co_MoveChapter re-enables them.
+        // Both arrows show first, then the one at an edge hides, as in Co_MoveChapter.
+        btn_before.gameObject.SetActive(true);
+        btn_after.gameObject.SetActive(true);
         if (current_page_num <= 0)
         {
             btn_before.gameObject.SetActive(false);

@@ -193,6 +193,16 @@ public class MainSceneTests
         g.Do("click btn_start", "wait 3", "click btn_down", "wait 3");
         Is(g, CurrentState.TITLE);
         Has(g, "button btn_start");
+
+        // A clear that moves the kept progress on to page 2 opens it with both arrows.
+        PlayerPrefs.SetInt("CLEAR_STAGE", 8);
+        g.Start();
+        ToSelect(g);
+        Play(g, 9);
+        Tap(g, 1, 2);
+        Tap(g, 4, 3);
+        g.Do("wait 4", "click btn_result_stage", "wait 3");
+        Has(g, "text txt_chapter_num: 2", "button btn_before", "button btn_after");
     }
 
     [Fact]

@@ -107,14 +107,25 @@ public sealed class MapTests : IDisposable
         Assert.True(Editor.edit_mode);
         Assert.Equal(Night3x3.Select(p => "N_NORMAL@" + p), Tiles);
 
-        // Another play-test is not ended by the last one's clear: a corner tap flips three tiles.
-        game.Do("click btn_play", "tap 221 898", "wait 2");
+        // Another play-test is not ended by the last one's clear and counts from zero against the
+        // target shown: a corner tap flips three tiles and leaves two moves, with no fail.
+        game.Do("type move_inputField 3", "click btn_play", "tap 221 898", "wait 2");
         Assert.False(Editor.edit_mode);
         Assert.Equal(new[] { "D_NORMAL", "D_NORMAL", "D_NORMAL" }, new[] { Tile(221, 898), Tile(358, 898), Tile(221, 761) });
         Assert.Equal(6, Tiles.Count(t => t.StartsWith("N_")));
+        Assert.Contains("text txt_move_count: 2", game.Look);
+        Assert.DoesNotContain("No More Moves!", game.Look);
+        Assert.Empty(UnityEngine.Analytics.Analytics.Recorded);
+
+        // The target used up fails as a game does; Play leaves no fail over the editor.
+        game.Do("tap 221 898", "wait 2", "tap 221 898", "wait 4");
+        Assert.Contains("text txt_failed: No More Moves!", game.Look);
         game.Do("click btn_play");
         Assert.True(Editor.edit_mode);
         Assert.Equal(Night3x3.Select(p => "N_NORMAL@" + p), Tiles);
+        Assert.DoesNotContain("No More Moves!", game.Look);
+        game.Do("click btn_play");
+        Assert.Contains("text txt_move_count: 1", game.Look);
         Assert.Empty(EngineHost.Errors);
     }
 

@@ -240,9 +240,9 @@ namespace UnityEngine
         public bool loop;
         public bool isPlaying { get; private set; }
         public readonly List<AudioClip> oneShots = new List<AudioClip>();
-        public void Play() { isPlaying = clip != null; }
+        public void Play() { isPlaying = clip != null; if (isPlaying) Debug.Log("[Audio] " + clip.name); }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { oneShots.Add(clip); }
+        public void PlayOneShot(AudioClip clip) { oneShots.Add(clip); Debug.Log("[Audio] " + clip.name); }
     }
 }
