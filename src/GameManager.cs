@@ -499,6 +499,9 @@ public class GameManager : MonoBehaviour
         for (int i = 0; i < block_list.Count; i++)
         {
             block_list[i].SetData((BlockType)map_data[i]);
+            // The editor's board has no stage start to fade it in.
+            if (editor != null)
+                block_list[i].ShowFade();
         }
     }
     private void Start()
@@ -554,6 +557,7 @@ public class GameManager : MonoBehaviour
     public void SetBlock(Block block)
     {
         block.SetData(editor.select_block_type);
+        block.ShowFade();
     }
     public void ShowTutorialTouch(Vector3 pos)
     {

@@ -42,7 +42,9 @@ public sealed class MapTests : IDisposable
     [Fact]
     public void Editor_paints_each_tile_kind_of_the_chosen_side_and_grid_buttons_lay_out_fresh_boards()
     {
+        game.Do("wait 1");
         Assert.Equal(Night3x3.Select(p => "N_NORMAL@" + p), Tiles);
+        Assert.DoesNotContain("(hidden)", game.Look);
         string[] kinds = { "normal", "left", "right", "up", "down", "up_down", "left_right", "cross", "lock" };
         foreach (var side in new[] { "day", "night" })
         {
@@ -64,6 +66,11 @@ public sealed class MapTests : IDisposable
             Assert.Equal(count, Tiles.Length);
             Assert.All(Tiles, t => Assert.StartsWith("N_NORMAL@", t));
         }
+        // No stage start fades the editor's board in, so what is laid out and painted stays shown.
+        game.Do("click btn_45", "click btn_day", "click btn_cross", "tap 358 761", "wait 1");
+        Assert.Equal(20, Tiles.Length);
+        Assert.Equal("D_CROSS", Tile(358, 761));
+        Assert.DoesNotContain("(hidden)", game.Look);
         Assert.Empty(EngineHost.Errors);
     }
 
@@ -106,6 +113,7 @@ public sealed class MapTests : IDisposable
         game.Do("wait 2");
         Assert.True(Editor.edit_mode);
         Assert.Equal(Night3x3.Select(p => "N_NORMAL@" + p), Tiles);
+        Assert.DoesNotContain("(hidden)", game.Look);
 
         // Another play-test is not ended by the last one's clear and counts from zero against the
         // target shown: a corner tap flips three tiles and leaves two moves, with no fail.
