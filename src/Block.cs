@@ -435,13 +435,13 @@ public class Block : MonoBehaviour
     }
 
     /// <summary>
-    /// Complete is subscribed on the whole AnimationState, not on this clip's track entry.
+    /// Complete is subscribed on this clip's track entry, so it runs once, when this clip ends.
     /// </summary>
     float Play(string animationName, bool isLoop = false, Spine.AnimationState.TrackEntryDelegate callback = null)
     {
         AnimationMethods.Play(_animation, animationName);
         if (callback != null)
-            _animation.AnimationState.Complete += callback;
+            _animation.AnimationState.GetCurrent(0).Complete += callback;
         return State.GetGraphicAnimationDuration(_animation, animationName);
     }
 }

@@ -85,7 +85,7 @@ public class DataManager : MonoBehaviour
             string strPath = System.Environment.CurrentDirectory + "\\stageData.txt";
             if (File.Exists(strPath))
             {
-                StreamReader reader = new StreamReader(strPath);
+                using StreamReader reader = new StreamReader(strPath);
                 BinaryFormatter formatter = new BinaryFormatter();
                 stageDatas = (List<StageData>)formatter.Deserialize(reader.BaseStream);
                 reader.Close();

@@ -370,7 +370,7 @@ public class GameManager : MonoBehaviour
     }
     /// <summary>
     /// Tutorial hints: stages 1 and 19 point at block index 24, and stage 10 at 25. The hint is
-    /// shown only when that block exists.
+    /// shown only while it was not seen yet and when that block exists.
     /// </summary>
     public void CheckTutorial(int stage_num)
     {
@@ -384,13 +384,11 @@ public class GameManager : MonoBehaviour
             case 19:
                 tutorial_prefs = string.Format("TUTORIAL_{0}", stage_num);
                 is_tutorial = (PlayerPrefs.GetInt(tutorial_prefs, 0) == 0) ? true : false;
-                is_tutorial = true;
                 tutorial_block_index = 24;
                 break;
             case 10:
                 tutorial_prefs = string.Format("TUTORIAL_{0}", stage_num);
                 is_tutorial = (PlayerPrefs.GetInt(tutorial_prefs, 0) == 0) ? true : false;
-                is_tutorial = true;
                 tutorial_block_index = 25;
                 break;
         }
@@ -479,10 +477,11 @@ public class GameManager : MonoBehaviour
                     prefab.SetActive(true);
                     // Column is i % 5 and row is i / 5. For example, i = 7 is column 2, row 1.
                     prefab.transform.localPosition = new Vector3(State.START_X + ((i % 5) * State.BLOCK_GAP), State.START_Y - ((i / 5) * State.BLOCK_GAP), 0.0f);
-                    // Block indices start at 1, so tile i = 0 has index 1. Tutorial and neighbour
-                    // lookups use this numbering.
+                    // Block ids start at 1, so tile i = 0 has id 1; the id names the tile and its
+                    // animations.
                     int index = i + 1;
-                    // For example, i = 7 gives 8 + 2 + BOARD_WIDTH * 1.
+                    // Tutorial and neighbour lookups use this index, a cell of a 7x7 grid whose
+                    // border stays empty. For example, i = 7 gives 8 + 2 + BOARD_WIDTH * 1.
                     int default_index = (8 + (i % 5)) + (State.BOARD_WIDTH * (i / 5));
                     block.Init(index, default_index, this, BlockType.N_NORMAL);
                     block_list.Add(block);
@@ -584,14 +583,14 @@ public class GameManager : MonoBehaviour
         });
     }
     /// <summary>
-    /// Each call adds another Complete handler to the grow skeleton's AnimationState.
+    /// The Complete handler goes on this clip's track entry, so it runs once, when the glow ends.
     /// </summary>
     private float GrowPlay(string animationName, bool isLoop = false, AnimationState.TrackEntryDelegate callback = null)
     {
         AnimationMethods.Play(grow, animationName, false);
         if (callback != null)
         {
-            grow.AnimationState.Complete += callback;
+            grow.AnimationState.GetCurrent(0).Complete += callback;
         }
         return State.GetGraphicAnimationDuration(grow, animationName);
     }
@@ -1032,7 +1031,7 @@ public class GameManager : MonoBehaviour
         AnimationMethods.Play(end_effect, animationName, false);
         if (callback != null)
         {
-            end_effect.AnimationState.Complete += callback;
+            end_effect.AnimationState.GetCurrent(0).Complete += callback;
         }
         return State.GetGraphicAnimationDuration(end_effect, animationName);
     }
@@ -1451,7 +1450,7 @@ public class GameManager : MonoBehaviour
         }
     }
     /// <summary>
-    /// Linear search on Block.index, which runs 1 to 25 (see CreateBlocks), not the list position.
+    /// Linear search on Block.index, which runs 8 to 40 (see CreateBlocks), not the list position.
     /// Returns null when nothing matches.
     /// </summary>
     public Block GetBlock(int index)

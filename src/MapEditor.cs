@@ -179,7 +179,8 @@ public class MapEditor : MonoBehaviour
 
     /// <summary>
     /// Sets the move target shown on screen. int.Parse throws on empty or non-numeric text, and
-    /// values below 1 are ignored, so the target stays at least 1.
+    /// values below 1 are ignored and the field shows the target again, so the target stays at
+    /// least 1.
     /// </summary>
     private void OnMoveTarget(string arg0)
     {
@@ -190,6 +191,7 @@ public class MapEditor : MonoBehaviour
 
         if (int.Parse(arg0) < 1)
         {
+            move_inputField.text = targetText.text.Replace("Target : ", string.Empty);
             return;
         }
 
@@ -245,6 +247,7 @@ public class MapEditor : MonoBehaviour
 
         if (int.Parse(arg0) < 1)
         {
+            stage_inputField.text = stageText.text.Replace("Stage ", string.Empty);
             return;
         }
 
@@ -344,6 +347,11 @@ public class MapEditor : MonoBehaviour
     /// </summary>
     private void OnChangeDay(bool day = false)
     {
+        if (!edit_mode)
+        {
+            return;
+        }
+
         select_day = day;
 
         btn_day.GetComponent<Image>().color = Color.white;

@@ -30,9 +30,8 @@ public class PreviewItem : MonoBehaviour
     private BlockType block_type;
 
     /// <summary>
-    /// Reset steps are uneven: scale is reset each call, but the block image is only ever turned
-    /// off here and rotation is only ever set, so a reused cell keeps the state from its previous
-    /// type.
+    /// The block image, arrow scale and arrow rotation are set again on each call, so a reused cell
+    /// keeps nothing from its previous type.
     /// </summary>
     public void SetImage(BlockType block_type)
     {
@@ -46,8 +45,13 @@ public class PreviewItem : MonoBehaviour
         {
             block_img.enabled = false;
         }
+        else
+        {
+            block_img.enabled = true;
+        }
 
         arrow_img.transform.localScale = Vector3.one;
+        arrow_img.transform.localRotation = Quaternion.Euler(0f, 0f, 0f);
 
         // Sprite slots 0 to 2 serve day arrows and 3 to 5 night arrows, each trio as single,
         // double and cross; left is the right arrow mirrored by a negative x scale, up and down

@@ -320,7 +320,6 @@ public class SoundManager : MonoBehaviour
                 }
                 else
                 {
-                    _audioVoice.loop = false;
                     _audioVoice.PlayOneShot(_clip);
                 }
                 break;
@@ -350,7 +349,7 @@ public class SoundManager : MonoBehaviour
                 }
                 else
                 {
-                    _audioSFX.loop = false;
+                    // A one-shot plays over the source's clip and leaves its loop as it is.
                     _audioSFX.PlayOneShot(_clip);
                 }
 

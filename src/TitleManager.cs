@@ -237,7 +237,7 @@ public class TitleManager : MonoBehaviour
 
         if (!Social.localUser.authenticated)
         {
-            // The return only leaves the callback. The call below still runs every time.
+            // Signed out, the achievements show only once the sign-in succeeds.
             Social.localUser.Authenticate((bool success) => {
                 if (success)
                 {
@@ -245,6 +245,7 @@ public class TitleManager : MonoBehaviour
                     return;
                 }
             });
+            return;
         }
 
         Social.ShowAchievementsUI();
@@ -263,6 +264,7 @@ public class TitleManager : MonoBehaviour
                     return;
                 }
             });
+            return;
         }
 
         Social.ShowLeaderboardUI();

@@ -35,6 +35,7 @@ namespace Spine
     {
         public Animation Animation { get; }
         public bool Loop { get; set; }
+        public event AnimationState.TrackEntryDelegate Complete;
         internal float time;
         internal bool completed;
 
@@ -43,17 +44,17 @@ namespace Spine
             Animation = animation;
             Loop = loop;
         }
+
+        internal void OnComplete() { Complete?.Invoke(this); }
     }
 
     /// <summary>
     /// Plays animations on numbered tracks. A name the data lacks plays as a zero-length
-    /// animation. Complete fires once when a non-looping animation reaches its end.
+    /// animation. An entry's Complete fires once when a non-looping animation reaches its end.
     /// </summary>
     public class AnimationState
     {
         public delegate void TrackEntryDelegate(TrackEntry trackEntry);
-
-        public event TrackEntryDelegate Complete;
 
         readonly SkeletonData data;
         readonly Dictionary<int, TrackEntry> tracks = new Dictionary<int, TrackEntry>();
@@ -80,7 +81,7 @@ namespace Spine
                 entry.time += delta;
                 if (entry.Loop || entry.completed || entry.time < entry.Animation.Duration) continue;
                 entry.completed = true;
-                Complete?.Invoke(entry);
+                entry.OnComplete();
             }
         }
     }

@@ -272,9 +272,10 @@ public class CallsTests : IDisposable
     {
         Sprite day = new Sprite(), night = new Sprite();
         Sprite[] arrows = Enumerable.Range(0, 6).Select(_ => new Sprite()).ToArray();
+        PreviewItem item = null;
         (Image, Image) Show(BlockType type)
         {
-            PreviewItem item = Make<PreviewItem>();
+            item = Make<PreviewItem>();
             Image block = Make<Image>(), arrow = Make<Image>();
             foreach (var (f, v) in new (string, object)[] { ("block_img", block), ("arrow_img", arrow), ("day_sprite", day), ("night_sprite", night), ("_arrow_sprites", arrows) })
                 Set(item, f, v);
@@ -301,6 +302,11 @@ public class CallsTests : IDisposable
         Assert.Same(night, Show(BlockType.N_LOCK).Item1.sprite);
         var (none, mark) = Show(BlockType.NONE);
         Assert.False(none.enabled || mark.enabled);
+        // A reused cell keeps nothing of its last type: the block shows again, the arrow turns back.
+        item.SetImage(BlockType.N_UP);
+        item.SetImage(BlockType.N_RIGHT);
+        Assert.True(none.enabled && mark.enabled);
+        Assert.Equal(0f, MathF.Round(mark.transform.localEulerAngles.z));
         Assert.Empty(EngineHost.Errors);
     }
 

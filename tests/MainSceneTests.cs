@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Spine.Unity;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -287,6 +288,12 @@ public class MainSceneTests
         ToSelect(g);
         Play(g, 63);
         Assert.Equal("NORMAL", Tap(g, 4, 4));
+        // The turn's end plays the tile's idle once; the idle's own end starts nothing more.
+        var art = F<SkeletonGraphic>(g.main.game_manager.block_list[24], "_animation");
+        var idle = art.AnimationState.GetCurrent(0);
+        g.Do("wait 0.5");
+        Assert.Same(idle, art.AnimationState.GetCurrent(0));
+        Assert.Matches("^(day|night)_idle_25$", idle.Animation.Name);
         Assert.Equal("LOCK", Tap(g, 0, 4));
         PauseToSelect(g);
 

@@ -54,6 +54,9 @@ public class ShopTests
         game.Do("click btn_magic_touch", "wait 0.5");
         Assert.Contains("button btn_magic_touch [magic_touch_grow, 1]", game.Look);
         Assert.Contains("text txt_ment: MAGIC TOUCH ACTIVE", game.Look);
+        // The one-shot that starts with the loop leaves it looping.
+        var sfx = (AudioSource)typeof(SoundManager).GetField("_audioSFX", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        Assert.Equal(("sfx_magictouch_loop", true, true), (sfx.clip.name, sfx.loop, sfx.isPlaying));
 
         game.Do("click btn_magic_touch");
         Assert.Contains("button btn_magic_touch [2]", game.Look);
