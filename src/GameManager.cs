@@ -468,22 +468,22 @@ public class GameManager : MonoBehaviour
         block_list.Clear();
         for (int i = 0; i < 25; i++)
         {
-            var prefab = Instantiate(block_obj, rt_block);
-            if (prefab != null)
+            var obj = Instantiate(block_obj, rt_block);
+            if (obj != null)
             {
-                var block = prefab.GetComponent<Block>();
+                var block = obj.GetComponent<Block>();
                 if (block != null)
                 {
-                    prefab.SetActive(true);
+                    obj.SetActive(true);
                     // Column is i % 5 and row is i / 5. For example, i = 7 is column 2, row 1.
-                    prefab.transform.localPosition = new Vector3(State.START_X + ((i % 5) * State.BLOCK_GAP), State.START_Y - ((i / 5) * State.BLOCK_GAP), 0.0f);
+                    obj.transform.localPosition = new Vector3(State.START_X + ((i % 5) * State.BLOCK_GAP), State.START_Y - ((i / 5) * State.BLOCK_GAP), 0.0f);
                     // Block ids start at 1, so tile i = 0 has id 1; the id names the tile and its
                     // animations.
-                    int index = i + 1;
+                    int id = i + 1;
                     // Tutorial and neighbour lookups use this index, a cell of a 7x7 grid whose
                     // border stays empty. For example, i = 7 gives 8 + 2 + BOARD_WIDTH * 1.
-                    int default_index = (8 + (i % 5)) + (State.BOARD_WIDTH * (i / 5));
-                    block.Init(index, default_index, this, BlockType.N_NORMAL);
+                    int index = (8 + (i % 5)) + (State.BOARD_WIDTH * (i / 5));
+                    block.Init(id, index, this, BlockType.N_NORMAL);
                     block_list.Add(block);
                 }
             }
@@ -523,12 +523,12 @@ public class GameManager : MonoBehaviour
             Ray mouse_ray = _camera.ScreenPointToRay(Input.mousePosition);
             float max_distance = 10f;
             // RaycastAll can hit more than one collider; every Block hit starts its own tap.
-            RaycastHit2D[] hit = Physics2D.RaycastAll(mouse_ray.origin, mouse_ray.direction, max_distance);
-            foreach (RaycastHit2D tmp in hit)
+            RaycastHit2D[] hits = Physics2D.RaycastAll(mouse_ray.origin, mouse_ray.direction, max_distance);
+            foreach (RaycastHit2D hit in hits)
             {
-                if (tmp && tmp.collider != null)
+                if (hit && hit.collider != null)
                 {
-                    Block block = tmp.collider.GetComponent<Block>();
+                    Block block = hit.collider.GetComponent<Block>();
                     if (block != null)
                     {
                         // In edit mode a tap paints the editor's selected block type instead of
@@ -656,7 +656,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     private void CheckClear()
     {
-        int day_block = 0;
+        int night_block_count = 0;
         for (int i = 0; i < block_list.Count; i++)
         {
             var block = block_list[i];
@@ -664,12 +664,12 @@ public class GameManager : MonoBehaviour
             {
                 if (!block.IsDay())
                 {
-                    day_block++;
+                    night_block_count++;
                 }
             }
         }
         // In the map editor scene a clear goes back to editor.OnPlay instead of the result flow.
-        if (day_block == 0)
+        if (night_block_count == 0)
         {
             clear = true;
         }
@@ -1054,8 +1054,8 @@ public class GameManager : MonoBehaviour
         main_manager.state = CurrentState.PLAY;
         SoundManager.it.PlaySFX("sfx_button_common", false);
         ++main_manager.select_stage_num;
-        int dataCount = DataManager.it.GetLastStageNum();
-        if (main_manager.select_stage_num > dataCount)
+        int last_stage_num = DataManager.it.GetLastStageNum();
+        if (main_manager.select_stage_num > last_stage_num)
         {
             GoSelect();
         }
@@ -1280,7 +1280,7 @@ public class GameManager : MonoBehaviour
     private void CheckNeighborBlock(Block block)
     {
         int max = State.BOARD_WIDTH * State.BOARD_HEIGHT;
-        int[] arr = { -1, 1, State.BOARD_WIDTH, -State.BOARD_HEIGHT };
+        int[] offsets = { -1, 1, State.BOARD_WIDTH, -State.BOARD_HEIGHT };
         int index = 0;
         var block_type = block.type;
         var block_index = block.index;
@@ -1288,16 +1288,16 @@ public class GameManager : MonoBehaviour
         {
             case BlockType.D_NORMAL:
             case BlockType.N_NORMAL:
-                for (int i = 0; i < arr.Length; i++)
+                for (int i = 0; i < offsets.Length; i++)
                 {
-                    index = block_index + arr[i];
+                    index = block_index + offsets[i];
                     // Indices outside 0 to BOARD_WIDTH*BOARD_HEIGHT-1 are skipped before lookup,
                     // so edge tiles only affect the neighbours that exist.
                     if (index < 0 || index >= max) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 break;
@@ -1318,10 +1318,10 @@ public class GameManager : MonoBehaviour
                         index = block_index + (State.BOARD_HEIGHT * (i + 1));
                     }
                     if (index < 0 || index >= max) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 break;
@@ -1344,10 +1344,10 @@ public class GameManager : MonoBehaviour
                     // Integer division by BOARD_HEIGHT gives the row, so a sideways sweep stops at
                     // the row edge instead of wrapping onto the next row.
                     if (index / State.BOARD_HEIGHT != block_index / State.BOARD_HEIGHT) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 break;
@@ -1358,20 +1358,20 @@ public class GameManager : MonoBehaviour
                 {
                     index = block_index - (State.BOARD_HEIGHT * (i + 1));
                     if (index < 0 || index >= max) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 for (int i = 0; i < State.BOARD_HEIGHT; i++)
                 {
                     index = block_index + (State.BOARD_HEIGHT * (i + 1));
                     if (index < 0 || index >= max) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 break;
@@ -1383,10 +1383,10 @@ public class GameManager : MonoBehaviour
                     index = block_index - (i + 1);
                     if (index < 0 || index >= max) continue;
                     if (index / State.BOARD_HEIGHT != block_index / State.BOARD_HEIGHT) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 for (int i = 0; i < State.BOARD_WIDTH; i++)
@@ -1394,10 +1394,10 @@ public class GameManager : MonoBehaviour
                     index = block_index + (i + 1);
                     if (index < 0 || index >= max) continue;
                     if (index / State.BOARD_HEIGHT != block_index / State.BOARD_HEIGHT) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 break;
@@ -1408,20 +1408,20 @@ public class GameManager : MonoBehaviour
                 {
                     index = block_index - (State.BOARD_HEIGHT * (i + 1));
                     if (index < 0 || index >= max) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 for (int i = 0; i < State.BOARD_HEIGHT; i++)
                 {
                     index = block_index + (State.BOARD_HEIGHT * (i + 1));
                     if (index < 0 || index >= max) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 for (int i = 0; i < State.BOARD_WIDTH; i++)
@@ -1429,10 +1429,10 @@ public class GameManager : MonoBehaviour
                     index = block_index - (i + 1);
                     if (index < 0 || index >= max) continue;
                     if (index / State.BOARD_HEIGHT != block_index / State.BOARD_HEIGHT) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 for (int i = 0; i < State.BOARD_WIDTH; i++)
@@ -1440,10 +1440,10 @@ public class GameManager : MonoBehaviour
                     index = block_index + (i + 1);
                     if (index < 0 || index >= max) continue;
                     if (index / State.BOARD_HEIGHT != block_index / State.BOARD_HEIGHT) continue;
-                    var tmp = GetBlock(index);
-                    if (tmp != null)
+                    var neighbor = GetBlock(index);
+                    if (neighbor != null)
                     {
-                        tmp.ChangeState();
+                        neighbor.ChangeState();
                     }
                 }
                 break;
@@ -1457,10 +1457,10 @@ public class GameManager : MonoBehaviour
     {
         for (int i = 0; i < block_list.Count; i++)
         {
-            var data = block_list[i];
-            if (data != null && data.index == index)
+            var block = block_list[i];
+            if (block != null && block.index == index)
             {
-                return data;
+                return block;
             }
         }
         return null;

@@ -182,22 +182,22 @@ public class MapEditor : MonoBehaviour
     /// values below 1 are ignored and the field shows the target again, so the target stays at
     /// least 1.
     /// </summary>
-    private void OnMoveTarget(string arg0)
+    private void OnMoveTarget(string target)
     {
         if (!edit_mode)
         {
             return;
         }
 
-        if (int.Parse(arg0) < 1)
+        if (int.Parse(target) < 1)
         {
             move_inputField.text = targetText.text.Replace("Target : ", string.Empty);
             return;
         }
 
-        targetText.text = string.Format("Target : {0}", arg0);
+        targetText.text = string.Format("Target : {0}", target);
 
-        move_inputField.text = arg0;
+        move_inputField.text = target;
     }
 
     private void OnRand(string arg0)
@@ -238,27 +238,27 @@ public class MapEditor : MonoBehaviour
     /// Shows a stage. Unknown stages get a 3x3 grid and target 1 without touching stageDatas; known
     /// ones are rebuilt from their saved data and written back through SetSaveMapData.
     /// </summary>
-    public void OnSelectStage(string arg0)
+    public void OnSelectStage(string stage_num)
     {
         if (!edit_mode)
         {
             return;
         }
 
-        if (int.Parse(arg0) < 1)
+        if (int.Parse(stage_num) < 1)
         {
             stage_inputField.text = stageText.text.Replace("Stage ", string.Empty);
             return;
         }
 
-        StageData stageData = DataManager.it.GetStageData(int.Parse(arg0));
+        StageData stageData = DataManager.it.GetStageData(int.Parse(stage_num));
 
         // The text fields must be set before the map calls, because SetSaveMapData reads the stage
         // and move numbers back from them.
         if (stageData == null)
         {
-            stageText.text = string.Format("Stage {0}", arg0);
-            stage_inputField.text = arg0;
+            stageText.text = string.Format("Stage {0}", stage_num);
+            stage_inputField.text = stage_num;
             targetText.text = string.Format("Target : {0}", 1);
             move_inputField.text = 1.ToString();
 
@@ -267,8 +267,8 @@ public class MapEditor : MonoBehaviour
         }
         else
         {
-            stageText.text = string.Format("Stage {0}", arg0);
-            stage_inputField.text = arg0;
+            stageText.text = string.Format("Stage {0}", stage_num);
+            stage_inputField.text = stage_num;
             targetText.text = string.Format("Target : {0}", stageData.moveCount);
             move_inputField.text = stageData.moveCount.ToString();
 
