@@ -88,7 +88,6 @@ public class DataManager : MonoBehaviour
                 using StreamReader reader = new StreamReader(strPath);
                 BinaryFormatter formatter = new BinaryFormatter();
                 stageDatas = (List<StageData>)formatter.Deserialize(reader.BaseStream);
-                reader.Close();
                 return true;
             }
         }
@@ -102,7 +101,7 @@ public class DataManager : MonoBehaviour
             MemoryStream ms = new MemoryStream(bytes);
             BinaryFormatter formatter = new BinaryFormatter();
             formatter.Binder = new VersionDeserializationBinder();
-            stageDatas = (List<StageData>)formatter.Deserialize(ms) as List<StageData>;
+            stageDatas = (List<StageData>)formatter.Deserialize(ms);
             ms.Close();
             return true;
         }

@@ -383,12 +383,12 @@ public class GameManager : MonoBehaviour
             case 1:
             case 19:
                 tutorial_prefs = string.Format("TUTORIAL_{0}", stage_num);
-                is_tutorial = (PlayerPrefs.GetInt(tutorial_prefs, 0) == 0) ? true : false;
+                is_tutorial = PlayerPrefs.GetInt(tutorial_prefs, 0) == 0;
                 tutorial_block_index = 24;
                 break;
             case 10:
                 tutorial_prefs = string.Format("TUTORIAL_{0}", stage_num);
-                is_tutorial = (PlayerPrefs.GetInt(tutorial_prefs, 0) == 0) ? true : false;
+                is_tutorial = PlayerPrefs.GetInt(tutorial_prefs, 0) == 0;
                 tutorial_block_index = 25;
                 break;
         }
@@ -801,7 +801,7 @@ public class GameManager : MonoBehaviour
     private void ShowClearMenu(MapType map_type)
     {
         main_manager.state = CurrentState.CLEAR;
-        switch ((MapType)stage_data.map_type)
+        switch (map_type)
         {
             default:
             case MapType.MAP_33:

@@ -286,7 +286,7 @@ public class TitleManager : MonoBehaviour
 
         SoundManager.it.PlaySFX("sfx_button_start");
 
-        string key = string.Format("INTRO");
+        string key = "INTRO";
 
         if (this.show_intro != 1)
             this.show_intro = PlayerPrefs.GetInt(key, 0);
@@ -336,7 +336,7 @@ public class TitleManager : MonoBehaviour
 
     void ShowIntro()
     {
-        // Runs on the stage manager so the coroutine survives this object being deactivated.
+        // Runs on this object, which stays active until Co_Intro switches it off after its last wait.
         StartCoroutine(main_manager.stage_manager.Co_Intro());
     }
 
