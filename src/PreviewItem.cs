@@ -144,8 +144,8 @@ public class PreviewItem : MonoBehaviour
     }
 
     /// <summary>
-    /// NONE and the lock types count as day; any value not listed also falls through to false,
-    /// which shows the night sprite.
+    /// NONE counts as day; any value not listed falls through to false, which shows the night
+    /// sprite.
     /// </summary>
     public bool IsDay()
     {

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The calls other code makes, on small objects built here (issue 6).</summary>
+/// <summary>The calls other code makes, on small objects built here.</summary>
 public class CallsTests : IDisposable
 {
     readonly string dir = Path.Combine(Path.GetTempPath(), "calls-tests-" + Guid.NewGuid().ToString("N"));

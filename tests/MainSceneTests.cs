@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 2 to 7, 9, 11, 12 and 16 to 18 of the Main scene, driven as a player drives the example.</summary>
+/// <summary>The Main scene's screens and rules, driven as a player drives the example.</summary>
 public class MainSceneTests
 {
     static T F<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
